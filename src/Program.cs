@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using au.id.solnoza.libs.libtrackmania;
+
+namespace au.id.solnoza.apps.libtrackmaniaconsoletest
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+
+            Console.WriteLine("libtrackmaniaConsoleTest");
+            Console.WriteLine("Copyright 2006, 2008 solnoza <http://solnoza.example>");
+
+            // Any argument count other than exactly one prints the usage line and exits without
+            // touching the file system.
+            if (args.Length == 1)
+            {
+                if (File.Exists(args[0]))
+                {
+                    try
+                    {
+                        // This catch covers failures opening the stream and anything DumpInfo
+                        // throws; parse errors are reported inside ParseFile instead.
+                        ParseFile(new System.IO.FileStream(args[0], System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                    }
+                    catch (Exception)
+                    {
+                        Console.WriteLine("There was a problem trying to read the file: " + args[0]);
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("The file specified does not exist.");
+                    return;
+                }
+            }
+            else
+            {
+                Console.WriteLine("You must specify one argument, the file to dump information about.");
+            }
+        }
+
+        /// <summary>
+        /// Deserialization errors are printed here with their type, message and stack trace, and
+        /// never reach Main.
+        /// </summary>
+        private static void ParseFile(FileStream sr)
+        {
+            TrackmaniaTrack m_track = new TrackmaniaTrack();
+
+            try
+            {
+                m_track.Deserialize(sr);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("There was an error parsing the file.");
+                Console.WriteLine();
+                Console.WriteLine(ex.GetType().ToString() + ": " + ex.Message);
+                Console.WriteLine("Trackback:");
+                Console.WriteLine(ex.StackTrace);
+                return;
+            }
+
+            // Runs only after Deserialize finished without throwing, because the catch above
+            // returns early.
+            Console.WriteLine(m_track.DumpInfo());
+        }
+    }
+}
