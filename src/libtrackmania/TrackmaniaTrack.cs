@@ -31,7 +31,7 @@ namespace au.id.solnoza.libs.libtrackmania
             {
                 uint id = list.ReadUInt32();
                 BinaryReader chunk = new BinaryReader(new MemoryStream(reader.ReadBytes(list.ReadInt32() & 0x7FFFFFFF)));
-                // The chunk version, then the locked flag or the lookback version.
+                // Chunk version, then locked flag or lookback version.
                 chunk.ReadBytes(5);
                 if (id == classId + 2)
                 {
