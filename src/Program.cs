@@ -22,7 +22,7 @@ namespace au.id.solnoza.apps.libtrackmaniaconsoletest
                     {
                         // This catch covers failures opening the stream and anything DumpInfo
                         // throws; parse errors are reported inside ParseFile instead.
-                        using FileStream stream = new System.IO.FileStream(args[0], System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                        using FileStream stream = new FileStream(args[0], FileMode.Open, FileAccess.Read);
                         ParseFile(stream);
                     }
                     catch (Exception)
