@@ -46,13 +46,13 @@ namespace au.id.solnoza.apps.libtrackmaniaconsoletest
         /// Deserialization errors are printed here with their type, message and stack trace, and
         /// never reach Main.
         /// </summary>
-        private static void ParseFile(FileStream sr)
+        private static void ParseFile(FileStream stream)
         {
-            TrackmaniaTrack m_track = new TrackmaniaTrack();
+            TrackmaniaTrack track = new TrackmaniaTrack();
 
             try
             {
-                m_track.Deserialize(sr);
+                track.Deserialize(stream);
             }
             catch (Exception ex)
             {
@@ -66,7 +66,7 @@ namespace au.id.solnoza.apps.libtrackmaniaconsoletest
 
             // Runs only after Deserialize finished without throwing, because the catch above
             // returns early.
-            Console.WriteLine(m_track.DumpInfo());
+            Console.WriteLine(track.DumpInfo());
         }
     }
 }
